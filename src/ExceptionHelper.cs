@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace Ctw_maintenance
+{
+    public class Exceptionhelper
+    {
+        public int HandleImportException(
+            StringBuilder errorMsg,
+            Dictionary<string, string> rollbackQueryDict,
+            CtwMaintenanceDbInterface ctwMaintenanceDbInterface,
+            string p_updated_name)
+        {
+            Console.OutputEncoding = Encoding.UTF8;
+            if (errorMsg.Length <= 0)
+            {
+                Console.WriteLine("Workflow " + '"' + p_updated_name + '"' + " imported.");
+                return 0;
+            }
+            else
+            {
+                if (rollbackQueryDict.Count > 0)
+                {
+                    foreach (KeyValuePair<string, string> para in rollbackQueryDict)
+                    {
+                        ctwMaintenanceDbInterface.ExecuteNonQuery(para.Value);
+                    }
+                }
+
+                Console.WriteLine(errorMsg.ToString());       
+                return 1;
+            }
+        }
+
+        public static int HandleUpgradeException(
+            StringBuilder errorMsg)
+        {
+            if (errorMsg.Length <= 0)
+            {
+                return 0;
+            }
+            else
+            {
+                return 1;
+            }
+        }
+    }
+}
