@@ -24,9 +24,9 @@ namespace Ctw_maintenance
             {
                 return;
             }
-            // Takes workflownode elements from every child of the root, one level down, so nodes
-            // under any container element are collected.
-            IEnumerable<XElement> workflownodes = document.Root.Elements().Elements("workflownode");
+            // Takes the workflownode elements from the workflownodes element of every child of the
+            // root, where the export writes them (workflowtype/workflownodes/workflownode).
+            IEnumerable<XElement> workflownodes = document.Root.Elements().Elements("workflownodes").Elements("workflownode");
             // Count() and ElementAt() each re-walk the lazy query, so every pass rescans the
             // element list; the loop is quadratic in node count.
             for (int i = 0; i < workflownodes.Count(); i++)

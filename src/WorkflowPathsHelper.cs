@@ -17,8 +17,9 @@ namespace Ctw_maintenance
             {
                 return;
             }
-            // Paths are gathered from every child of the root, one level down, as nodes are.
-            IEnumerable<XElement> workflowpaths = document.Root.Elements().Elements("workflowpath");
+            // Paths are gathered from the workflowpaths element of every child of the root, as nodes
+            // are (workflowtype/workflowpaths/workflowpath).
+            IEnumerable<XElement> workflowpaths = document.Root.Elements().Elements("workflowpaths").Elements("workflowpath");
             for (int i = 0; i < workflowpaths.Count(); i++)
             {
                 var workflowpath = workflowpaths.ElementAt(i);
