@@ -32,6 +32,14 @@ mysql -e "DROP DATABASE IF EXISTS $DATABASE; CREATE DATABASE $DATABASE;
   GRANT ALL ON $DATABASE.* TO 'ctw'@'localhost';"
 mysql "$DATABASE" < src/schema.sql
 
+# add_dsn: the driver name that the program asks for, with the stand-in setup library
+gcc -shared -fPIC -o /usr/local/lib/libctw_odbc_setup.so stubs/odbc_setup.c -lodbcinst
+odbcinst -i -d -r >/dev/null <<INI
+[MySQL ODBC 5.1 Driver]
+Driver=libmaodbc.so
+Setup=/usr/local/lib/libctw_odbc_setup.so
+INI
+
 odbcinst -i -s -l -r <<INI
 [$DSN]
 Driver=MariaDB Unicode
