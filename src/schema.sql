@@ -160,7 +160,76 @@ CREATE TABLE TParameterName (
   UNIQUE KEY (Kind, Name)
 );
 
+-- A job, the file name of its master file, and whether its previews are made (multi-page: one
+-- per page of a PDF).
 CREATE TABLE TJob (
   ID INT AUTO_INCREMENT PRIMARY KEY,
-  WorkflowTypeID INT
+  WorkflowTypeID INT,
+  MasterFilename VARCHAR(255),
+  AutomaticPreview TINYINT DEFAULT 1,
+  MultiPagePreview TINYINT DEFAULT 0
+);
+
+-- The job ticket values of a job.
+CREATE TABLE TParameterValue (
+  JobID INT,
+  Name VARCHAR(255),
+  Value TEXT,
+  PRIMARY KEY (JobID, Name)
+);
+
+CREATE TABLE TJobFlag (
+  JobID INT,
+  Name VARCHAR(255),
+  Value VARCHAR(255),
+  PRIMARY KEY (JobID, Name)
+);
+
+CREATE TABLE TSystemParameter (
+  Name VARCHAR(255) PRIMARY KEY,
+  Value TEXT
+);
+
+-- The files of a job, by full name as the program spells it.
+CREATE TABLE TFile (
+  ID INT AUTO_INCREMENT PRIMARY KEY,
+  JobID INT,
+  Name VARCHAR(700),
+  ModDetectTime DATETIME,
+  UNIQUE KEY (Name)
+);
+
+-- File details by page, one row a detail.
+CREATE TABLE TFileAttribData (
+  FileID INT,
+  Page INT,
+  Name VARCHAR(64),
+  Value TEXT,
+  ModifyTime DATETIME,
+  PRIMARY KEY (FileID, Page, Name)
+);
+
+CREATE TABLE TFilePreview (
+  FileID INT,
+  Page INT,
+  SizeX INT,
+  SizeY INT,
+  Data LONGBLOB,
+  PreviewTime DATETIME,
+  PRIMARY KEY (FileID, Page)
+);
+
+CREATE TABLE TFileColorSeparation (
+  FileID INT,
+  Page INT,
+  SeparationName VARCHAR(255),
+  SeparationVisual VARCHAR(255),
+  PRIMARY KEY (FileID, Page, SeparationName)
+);
+
+CREATE TABLE TPrintObject (
+  ID INT AUTO_INCREMENT PRIMARY KEY,
+  Name VARCHAR(255),
+  ProofSupplierName VARCHAR(255),
+  History INT DEFAULT 0
 );
