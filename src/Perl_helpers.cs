@@ -864,7 +864,7 @@ namespace Ctw_maintenance
 			// Set colormodify
 			parse_modify_colors(job_info, cli_job_ticket);
 
-			cli_job_ticket.build_cli_line();
+			File.WriteAllText(outfile_path, cli_job_ticket.build_cli_line());
 
 			return 0;
 		}

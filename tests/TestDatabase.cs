@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,7 +22,7 @@ namespace Ctw_maintenance.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
         }
 
-        /// <summary>Empties every table, then runs the statements of the data files.</summary>
+        /// <summary>Empties every table, then runs the statements of the data files (each ends with ';' at the end of a line).</summary>
         public static void Reset(params string[] dataFiles)
         {
             using (var connection = Open())
@@ -31,7 +32,7 @@ namespace Ctw_maintenance.Tests
                     while (reader.Read()) tables.Add(reader.GetString(0));
                 foreach (string table in tables) new OdbcCommand("TRUNCATE TABLE " + table, connection).ExecuteNonQuery();
                 foreach (string file in dataFiles)
-                    foreach (string statement in File.ReadAllText(DataFile(file)).Split(';').Where(s => s.Trim() != ""))
+                    foreach (string statement in Regex.Split(File.ReadAllText(DataFile(file)), ";\\s*\n").Where(s => s.Trim() != ""))
                         new OdbcCommand(statement, connection).ExecuteNonQuery();
             }
         }
