@@ -56,21 +56,29 @@ namespace Ctw_maintenance.Tests
                 new OdbcCommand(sql, connection).ExecuteNonQuery();
         }
 
-        /// <summary>Runs Program.Main; gives its exit code and what it printed.</summary>
-        public static int Run(out string output, params string[] args)
+        /// <summary>Runs the action; gives what it printed.</summary>
+        public static string Capture(Action action)
         {
             var previous = Console.Out;
             var writer = new StringWriter();
             Console.SetOut(writer);
             try
             {
-                return Program.Main(args);
+                action();
             }
             finally
             {
                 Console.SetOut(previous);
-                output = writer.ToString();
             }
+            return writer.ToString();
+        }
+
+        /// <summary>Runs Program.Main; gives its exit code and what it printed.</summary>
+        public static int Run(out string output, params string[] args)
+        {
+            int result = 0;
+            output = Capture(() => result = Program.Main(args));
+            return result;
         }
     }
 }
