@@ -70,17 +70,16 @@ namespace Ctw_maintenance {
 			Request_flags request = Request_flags.ODBC_ADD_SYS_DSN;
 			string driver = "MySQL ODBC 5.1 Driver";
 			
-			// Each keyword=value pair ends with ';' and the list ends with an extra ';', giving
-			// the double-terminated attribute list this call expects. Values containing ';' would
-			// split into extra pairs.
-			string attributes = "DSN=" + p_dsn_name + ";" +
-				"DESCRIPTION=" + p_description + ";" +
-				"SERVER=" + p_db_server + ";" +
-				"PORT=" + p_db_server_port + ";" +
-				"DATABASE=" + p_database_name + ";" +
-				"USER=" + p_user_name + ";" +
-				"PWD=" + p_user_password + ";" +
-				"OPTION=268697618;;";
+			// Each keyword=value pair ends with '\0' and the list ends with an extra '\0', giving
+			// the double-null-terminated attribute list this call expects, so a value may hold ';'.
+			string attributes = "DSN=" + p_dsn_name + "\0" +
+				"DESCRIPTION=" + p_description + "\0" +
+				"SERVER=" + p_db_server + "\0" +
+				"PORT=" + p_db_server_port + "\0" +
+				"DATABASE=" + p_database_name + "\0" +
+				"USER=" + p_user_name + "\0" +
+				"PWD=" + p_user_password + "\0" +
+				"OPTION=268697618\0\0";
 			
 			// SQLConfigDataSourceW returns false on any failure; the detail is only available
 			// afterwards through SQLInstallerError, so no other installer call may come between

@@ -11,15 +11,18 @@
 
 #define MAX_PAIRS 64
 
-/* p_attributes: "KEY=VALUE;KEY=VALUE;...;" as the program writes them; DSN= names the source. */
+/* p_attributes: "KEY=VALUE\0KEY=VALUE\0...\0\0" as the program writes them; DSN= names the source. */
 BOOL INSTAPI ConfigDSN(HWND p_hwnd, WORD p_request, LPCSTR p_driver, LPCSTR p_attributes)
 {
-	char *copy = strdup(p_attributes ? p_attributes : "");
-	char *pairs[MAX_PAIRS], *dsn = NULL, *save = NULL, *pair;
+	size_t length = 0;
+	char *copy, *pairs[MAX_PAIRS], *dsn = NULL, *pair;
 	int count = 0, i;
 	BOOL ok;
 
-	for (pair = strtok_r(copy, ";", &save); pair && count < MAX_PAIRS; pair = strtok_r(NULL, ";", &save)) {
+	while (p_attributes && p_attributes[length]) length += strlen(p_attributes + length) + 1;
+	copy = calloc(length + 1, 1);
+	if (length) memcpy(copy, p_attributes, length);
+	for (pair = copy; *pair && count < MAX_PAIRS; pair += strlen(pair) + 1) {
 		if (strncasecmp(pair, "DSN=", 4) == 0) dsn = pair + 4;
 		else if (strchr(pair, '=')) pairs[count++] = pair;
 	}
