@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Ctw_maintenance
@@ -22,7 +23,9 @@ namespace Ctw_maintenance
             {
                 if (rollbackQueryDict.Count > 0)
                 {
-                    foreach (KeyValuePair<string, string> para in rollbackQueryDict)
+                    // Undone in reverse, so a row inserted under a freed name is deleted before the
+                    // renamed original takes that name back.
+                    foreach (KeyValuePair<string, string> para in rollbackQueryDict.Reverse())
                     {
                         ctwMaintenanceDbInterface.ExecuteNonQuery(para.Value);
                     }

@@ -48,9 +48,7 @@ namespace Ctw_maintenance
             var workflowElement = ExportHelper.OrisDataXmlNode(document, "ORISDATA", "version", "1.0", null, false);
             var meta = workflowElement.AppendChild(ExportHelper.OrisDataXmlNode(document, "meta", null, null, null));
             meta.AppendChild(ExportHelper.OrisDataXmlNode(document, "description", null, null, "TALNENIX-ORIS Workflow"));
-            // The zone attribute says GMT, but the value comes from DateTime.Now, which is local
-            // time.
-            meta.AppendChild(ExportHelper.OrisDataXmlNode(document, "timestamp", "zone", "GMT", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+            meta.AppendChild(ExportHelper.OrisDataXmlNode(document, "timestamp", "zone", "GMT", DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")));
             var hostname = System.Environment.GetEnvironmentVariable("COMPUTERNAME");
             if (hostname != null)
             {
@@ -59,7 +57,7 @@ namespace Ctw_maintenance
             meta.AppendChild(ExportHelper.OrisDataXmlNode(document, "watchedfolder", null, null, p_watched_folder));
             // The workflow type must be appended before the parameter types. Appending it fills
             // workflowExporterDict with the type IDs that the parameter types export then reads.
-            DomAppendWorkflowType(workflowElement, p_workflow_type_id, ctwMaintenanceDbInterface, document, p_backup_semantics, workflowExporterDict, importDbhelper);
+            DomAppendWorkflowType(workflowElement, p_workflow_type_id, ctwMaintenanceDbInterface, document, p_backup_semantics, workflowExporterDict, importDbhelper, errorMsg);
             if (p_backup_semantics) DomAppendJobticketParamTypes(workflowElement, workflowExporterDict, ctwMaintenanceDbInterface, errorMsg, document);
             // The declaration is added before the root element so it comes first in the saved
             // file.
@@ -78,13 +76,14 @@ namespace Ctw_maintenance
         /// <param name="doc">XML document with exported data</param>
         private static void DomAppendJobticketParamTypes(XmlElement parentElem, Dictionary<string, string> workflowExporterDict, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, StringBuilder errorMsg, XmlDocument doc)
         {
-            // Returns with no output when no exported parameter referenced a type, so the IN list
-            // is never empty.
+            // Returns with no output when no exported parameter referenced a type.
             if (workflowExporterDict.Count <= 0) return;
             // Keys are parameter type IDs collected while exporting parameters. Empty keys are
             // dropped, and a key that is no integer becomes the SQL literal NULL, which matches no
-            // row in the IN list.
+            // row in the IN list. With only empty keys the IN list would be empty, so nothing is
+            // queried.
             var idList = String.Join(",", workflowExporterDict.Keys.ToList().Where(x => !string.IsNullOrEmpty(x)).Select(x => SqlId(x)));
+            if (idList.Length <= 0) return;
 
             // Parameter types are stored as several rows per ID. Sorting AttributeType 1 (the name
             // row) first, then other positive types ascending, then negative (enum) types by
@@ -186,8 +185,9 @@ namespace Ctw_maintenance
         /// <param name="p_backup_semantics">Include node status commands and job ticket parameters?</param>
         /// <param name="workflowExporterDict"></param>
         /// <param name="importDbhelper"></param>
+        /// <param name="errorMsg">Error message from function</param>
         private void DomAppendWorkflowType(XmlElement parentElem, string id, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, XmlDocument doc, bool p_backup_semantics,
-            Dictionary<string, string> workflowExporterDict,ImportDbhelper importDbhelper)
+            Dictionary<string, string> workflowExporterDict,ImportDbhelper importDbhelper, StringBuilder errorMsg)
         {
             string p_query = "SELECT InternalName, Name, Description, WorkflowClass, TaskRequireHost, Options, "
                 + "JobtrackingDSN, WorkflowStartNodeID, Delete_Success_AfterSeconds, Delete_Error_AfterSeconds, "
@@ -196,11 +196,10 @@ namespace Ctw_maintenance
                 + "WHERE ID =" + SqlId(id) + ";";
             var reader = ctwMaintenanceDbInterface.ExecuteQuery(p_query);
 
-            // An unknown ID only prints a message and leaves errorMsg empty, so the export still
-            // writes a file with meta data and no workflowtype.
+            // An unknown ID fails the export, so no file without a workflowtype is written.
             if (!reader.HasRows)
             {
-                Console.WriteLine("no such workflow");
+                errorMsg.Append("no such workflow");
                 return;
             }
 

@@ -101,8 +101,8 @@ namespace Ctw_maintenance
                 ctwMaintenanceDbInterface.ExecuteNonQuery(updateuserGroupQuery);
                 
                 rollbackQueryDict.Add("updateuserGroupQuery", "Update tusergroup " +
-                                       "set name=" + db_quote(workflowName) + ", internalname="
-                                       + db_quote(workFlowInternalName) + " WHERE id = " + db_quote(id) + ";");
+                                       "set name=" + db_quote("Access " + workflowName) + ", internalname="
+                                       + db_quote(workFlowInternalName) + " WHERE id = " + db_quote(userGroupId) + ";");
             }
 
             private static void UpdateTworkFlowType(
@@ -190,7 +190,7 @@ namespace Ctw_maintenance
                     if (String.IsNullOrEmpty(workFlowParameterName.m_tparametertype_id))
                     {
                         Console.WriteLine("Jobticket parameter " + workFlowParameterName.m_typeref + ": Unrecognized basetype " + workFlowParameterName.m_basetype);
-                        return;
+                        continue;
                     }
 
                     string checkExistobjQuery = "SELECT id from tparametername where kind=" + db_quote(workFlowParameterName.m_kind) + " and name=" + db_quote(workFlowParameterName.m_name) + ";";
@@ -446,7 +446,7 @@ namespace Ctw_maintenance
                     CT_applparameter actionParameter = parameterLists.ElementAt(i);
                     if (String.IsNullOrEmpty(actionParameter.m_applicationid))
                     {
-                        return;
+                        continue;
                     }
                     string insertActionParameterQuery = @"INSERT INTO TApplParameter (
                                                 type, 

@@ -46,8 +46,6 @@ namespace Ctw_maintenance
             }
             while (resultEnumerator.Read())   // queues loop
             {
-                // These stay "0" if the queue has no printer node, and the later queries then run
-                // with ID 0.
                 string printerId = "0";
                 string printerQueueId = "0";
 
@@ -72,9 +70,15 @@ namespace Ctw_maintenance
                     printerQueueId = resultEnumerator[0].ToString();
                     printerId = resultPrinteEnumerator[0].ToString();
                 }
+                resultPrinteEnumerator.Close();
                 if (printerCount > 1)   // more than one printer found
                 {
                     errorMsg.Append("Printer not unique for queue id=" + resultEnumerator[0]);
+                    break;
+                }
+                if (printerCount == 0)  // no printer bound to the queue
+                {
+                    errorMsg.Append("No printer for queue id=" + resultEnumerator[0]);
                     break;
                 }
 
@@ -97,6 +101,7 @@ namespace Ctw_maintenance
                 string templateWorkflowClass = resultTemplateWorkflow[1].ToString();
 
                 string refWorkflowTypeId = resultTemplateWorkflow[0].ToString();
+                resultTemplateWorkflow.Close();
 
                 //
                 // find workflow name and internal name of the queue being upgraded 
@@ -113,6 +118,7 @@ namespace Ctw_maintenance
 
                     string workflowName = workflowNameResultEnumerator[0].ToString();
                     string internalName = workflowNameResultEnumerator[1].ToString();
+                    workflowNameResultEnumerator.Close();
 
                     //
                     // find PROOF node name
@@ -127,6 +133,7 @@ namespace Ctw_maintenance
                     {
                         nodeNameResultEnumerator.Read();
                         string printerQueueProofNodeName = nodeNameResultEnumerator[0].ToString();
+                        nodeNameResultEnumerator.Close();
                         string mcFields = @", ModifyTime, ModifyUserID, CreateTime, CreateUserID";
                         string mcData = ", NOW(), '3', NOW(), '3'";
 
@@ -179,6 +186,7 @@ namespace Ctw_maintenance
                 string queryStringParam = @"SELECT wn.ID, wn.Name, wn.PrinterID FROM TWorkflowNode wn "
                                 + @"WHERE wn.WorkflowTypeID =" + newWtId + ";";
                 var res = ctwMaintenanceDbInterface.ExecuteQuery(queryStringParam);
+                res.Close();
 
                 //reset name and printerid of all targeted workflow nodes
                 string updateStringParam = @"UPDATE TWorkflowNode wn "

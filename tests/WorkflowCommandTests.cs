@@ -68,6 +68,46 @@ namespace Ctw_maintenance.Tests
             Assert.Equal("5", TestDatabase.Scalar("SELECT COUNT(*) FROM TWorkflowNode"));
             Assert.Equal("1", TestDatabase.Scalar("SELECT COUNT(*) FROM TUserGroup"));
             Assert.Equal("1", TestDatabase.Scalar("SELECT COUNT(*) FROM TApplication"));
+
+            // a failing restore gives the renamed user group back its name, and no other group
+            TestDatabase.Execute("UPDATE TUserGroup SET ID = 5");
+            TestDatabase.Execute("UPDATE TWorkflowType SET AllowUserGroupID = 5 WHERE ID = 1");
+            TestDatabase.Execute("INSERT INTO TUserGroup (ID, Name, InternalName) VALUES (1, 'Operators', 'OPS')");
+            Assert.Equal(1, TestDatabase.Run(out output, "restore", "--dsn", TestDatabase.Dsn, "--file", file));
+            Assert.Equal("Proof queue", TestDatabase.Scalar("SELECT Name FROM TWorkflowType WHERE ID = 1"));
+            Assert.Equal("1:Operators:OPS,5:Access Proof queue:PROOFQ",
+                TestDatabase.Scalar("SELECT GROUP_CONCAT(CONCAT_WS(':', ID, Name, InternalName) ORDER BY ID) FROM TUserGroup"));
+        }
+
+        [Fact]
+        public void ImportSkipsOnlyTheParameterThatCannotBeStored()
+        {
+            Export();
+            var document = XDocument.Load(file);
+            var nodes = document.Descendants("workflownode").ToList();
+            var application = nodes[0].Element("application");
+            nodes[1].Add(new XElement(application));
+            application.Add(new XElement("argumenttype", "timeissuedapplication"));
+            document.Root.Element("workflowtype").Element("workflowparameters").AddFirst(new XElement("parameter",
+                new XAttribute("name", "speed"), new XAttribute("kind", "job"), new XAttribute("scope", "workflow"),
+                new XElement("typeref", new XAttribute("name", "nope"), new XAttribute("basetype", "integer"))));
+            document.Save(file);
+            string output;
+            Assert.Equal(0, TestDatabase.Run(out output, "import", "--dsn", TestDatabase.Dsn, "--file", file, "--workflowclass", "NewClass"));
+            Assert.Equal("2", TestDatabase.Scalar("SELECT COUNT(*) FROM TApplParameter ap, TWorkflowNode wn, TWorkflowType wt WHERE ap.ApplicationID = wn.ApplicationID"
+                + " AND wn.InternalName = 'PROOF' AND wn.WorkflowTypeID = wt.ID AND wt.Name = 'Proof queue#1'"));
+            Assert.Equal("31", TestDatabase.Scalar("SELECT TParameterType_ID FROM TParameterName WHERE Name = 'copies@NewClass::'"));
+            Assert.Equal("0", TestDatabase.Scalar("SELECT COUNT(*) FROM TParameterName WHERE Name = 'speed@NewClass::'"));
+        }
+
+        [Fact]
+        public void ExportOfUntypedParametersWritesNoParameterTypes()
+        {
+            TestDatabase.Execute("UPDATE TParameterName SET TParameterType_ID = NULL");
+            Export();
+            var document = XDocument.Load(file);
+            Assert.Equal("copies", document.Root.Element("workflowtype").Element("workflowparameters").Element("parameter").Attribute("name").Value);
+            Assert.Empty(document.Root.Elements("parametertype"));
         }
 
         [Fact]
