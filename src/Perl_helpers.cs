@@ -369,12 +369,12 @@ namespace Ctw_maintenance
 				}
 			}
 			if (String.IsNullOrEmpty(p_mail_subject) || String.IsNullOrEmpty(p_mail_recipient) ||
-				String.IsNullOrEmpty(p_mail_sender_addr) || String.IsNullOrEmpty(p_mail_server_name))
+				String.IsNullOrEmpty(p_mail_sender_addr) || String.IsNullOrEmpty(p_mail_server_name) ||
+				String.IsNullOrEmpty(p_mail_server_port))
 			{
 				p_error_msg = "required option not specified or empty.";
 				return false;
 			}
-			// An empty server port makes int.Parse throw here instead of returning false.
 			p_error_msg = Oris.Mail.send_email(
 				p_mail_server_name,
 				int.Parse(p_mail_server_port),
@@ -1288,10 +1288,10 @@ namespace Ctw_maintenance
 
 				// Thumbnails whose page text is not a number are appended after the highest
 				// numeric page, continuing from max_page_num. With no numeric pages, the first is
-				// stored as page 0.
+				// stored as page 1.
 				if (p_page_num == 0) {
 					foreach (Tuple<string, string> thumb_info in extra_thumb_filenames) {
-						int pg_num_int = max_page_num;
+						int pg_num_int = max_page_num + 1;
 						++max_page_num;
 						System.Console.WriteLine("'" + thumb_info.Item1 + "': page number '" + thumb_info.Item2
 							+ "' stored as page " + pg_num_int + ".");
@@ -1507,7 +1507,7 @@ namespace Ctw_maintenance
 			private bool add_jobid(int p_jobid, out string p_error_msg)
 			{
 				Job_info ji = Job_info.create_with_id(p_jobid, out p_error_msg);
-				var tjf = ji.get_master_job_file(out p_error_msg);
+				var tjf = ji?.get_master_job_file(out p_error_msg);
 				if (!String.IsNullOrEmpty(p_error_msg)) {
 					add_log("Failed to load job ID='" + p_jobid + "', errmsg=" + p_error_msg);
 					return false;

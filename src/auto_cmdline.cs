@@ -141,6 +141,7 @@ namespace Ctw_maintenance
             string soap_error;
             // find Id of file in database
             Oris.ColorTunerWeb.Ctw_File db_file = CTuner.net.DB.g_db_context.Files.find_single("WHERE Name=" + CTuner.net.DB.db_quote(p_filename), out soap_error);
+            if (!String.IsNullOrEmpty(soap_error)) { Perl_helpers.add_log("Failed to find file '" + p_filename + "' for separation info, errmsg=" + soap_error); }
             if (db_file != null)
             {
                 foreach (KeyValuePair<string, string> sep_entry in m_separation_info)

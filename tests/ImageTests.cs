@@ -117,11 +117,13 @@ namespace Ctw_maintenance.Tests
                 new[] { "--jobid", "1", "--dsn", TestDatabase.Dsn, "--target_name", "dir/t", "--intermediate_name", "i" },
                 new[] { "--jobid", "1", "--dsn", TestDatabase.Dsn, "--target_name", "t", "--intermediate_name", "dir/i" },
                 new[] { "--jobid", "1", "--dsn", TestDatabase.Dsn, "--target_name", "t", "--intermediate_name", "i", "--lpmm", "x" },
+                new[] { "--jobid", "99", "--dsn", TestDatabase.Dsn, "--target_name", "t", "--intermediate_name", "i" },
             };
             string[] messages =
             {
                 "--jobid and --dsn must be specified.", "Target dir must not be same as source dir.", "No directories allowed in --target_name.",
                 "No directories allowed in --intermediate_name.", "The resolution must be greater than zero.",
+                "Failed to load job ID='99', errmsg=Job 99 not found.",
             };
             for (int i = 0; i < cases.Length; i++)
             {

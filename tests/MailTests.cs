@@ -69,6 +69,11 @@ namespace Ctw_maintenance.Tests
             Assert.Contains("-ORIS-W, [135299080] ", output);
             Assert.Contains("(smtp=127.0.0.1, port=" + port + ", authid=bob, authpwd=****)", output);
             Assert.DoesNotContain("secret", output);
+
+            // no port in the system parameters nor in job 2's ticket
+            TestDatabase.Execute("UPDATE TSystemParameter SET Value = '' WHERE Name = 'SYSTEM_SMTP_SERVERPORT'");
+            Assert.Equal(1, TestDatabase.Run(out output, "pl_sub_send_email", "to@example.org", "s", "m", "2", TestDatabase.Dsn));
+            Assert.Contains("required option not specified or empty.", output);
         }
     }
 }
