@@ -1291,8 +1291,7 @@ namespace Ctw_maintenance
 				// stored as page 1.
 				if (p_page_num == 0) {
 					foreach (Tuple<string, string> thumb_info in extra_thumb_filenames) {
-						int pg_num_int = max_page_num + 1;
-						++max_page_num;
+						int pg_num_int = ++max_page_num;
 						System.Console.WriteLine("'" + thumb_info.Item1 + "': page number '" + thumb_info.Item2
 							+ "' stored as page " + pg_num_int + ".");
 						store_db_preview_image(p_job_info, p_ori_filename, pg_num_int, thumb_info.Item1);
