@@ -1213,7 +1213,7 @@ namespace Ctw_maintenance
 				// The tool may add a page number between the base name and ".jpg" for multi-page
 				// output. scan_thumb_fnames collects every match of this pattern.
 				string thumb_fname = Path.Combine(p_thumbs_dir, Path.GetFileName(p_filename) + ".thumb.jpg");
-				Auto_cmdline cmdline = new Auto_cmdline("/MOREPSFLAGS=517/STRICT=(VALUE=0)/PARSE_MM_RES=12/DCSCONVERT/MULTI1BIT/ZOOM=6/INPIC/NOK100/ORIENTATION=0/TRF_I=(CUB)/NOTIFFALPHA/COL_SCALE=EURO");
+				Auto_cmdline cmdline = new Auto_cmdline(Auto_cmdline.k_create_thumb_base);
 				cmdline.set_jpeg_rgb_output();
 				cmdline.add_qualifier("/PIX_X=480/PIX_Y=480");
 				cmdline.set_parse_page(p_page_num);
@@ -1612,7 +1612,7 @@ namespace Ctw_maintenance
 			{
 				var p_out_file = p_out_file_name + p_out_file_extension;
 
-				Auto_cmdline cmdline = new Auto_cmdline("/PSPARSE/MOREPSFLAGS=2048/DCSCONVERT/MULTI1BIT/ZOOM=6/INPIC/TRF_I=(CUB)/STRICT=(VALUE=0)/ICC=(OUT=original,RI_OUT=AUTO,EMBEDDED=ALWAYSNO)/NOK100");
+				Auto_cmdline cmdline = new Auto_cmdline(Auto_cmdline.k_create_devicen_base);
 				cmdline.set_tiff_devicen_output();
 				cmdline.set_parse_page(m_page_num);
 				// The intermediate image is rendered at six times the deep-zoom resolution.
@@ -1697,7 +1697,7 @@ namespace Ctw_maintenance
 					add_log("Using spot color table: " + m_spocotable);
 				}
 
-				Auto_cmdline cmdline = new Auto_cmdline("/ZOOM=1/STRICT=(VALUE=0)/ICC=(OUT=original,RI_OUT=AUTO,EMBEDDED=ALWAYSNO)/NOK100");
+				Auto_cmdline cmdline = new Auto_cmdline(Auto_cmdline.k_create_tiles_base);
 				cmdline.set_resolution(m_lpmm);
 				cmdline.set_input_output(p_filename, p_out_filename);
 				cmdline.add_qualifier(cmod);
@@ -1725,7 +1725,7 @@ namespace Ctw_maintenance
 					add_log("Using spot color table: " + m_spocotable);
 				}
 
-				Auto_cmdline cmdline = new Auto_cmdline("/PSPARSE/MOREPSFLAGS=2048/ZOOM=1/MULTI1BIT/ICC=(OUT=original,RI_OUT=AUTO,EMBEDDED=ALWAYSNO)/NOK100");
+				Auto_cmdline cmdline = new Auto_cmdline(Auto_cmdline.k_create_tiles_devicen_base);
 				cmdline.set_resolution(m_lpmm);
 				cmdline.set_parse_page(m_page_num);
 				cmdline.set_input_output(p_filename, p_out_filename);
