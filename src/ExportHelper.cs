@@ -134,7 +134,7 @@ namespace Ctw_maintenance
                     attrTypeVal = "enum" + reader["AttributeType"]?.ToString();
                 } else
                 {
-                    attrTypeVal = JobTicketParameterHelper.ConvertStrToattrTypes(reader["AttributeType"].ToString());
+                    attrTypeVal = JobTicketParameterHelper.ConvertNumToAttrType(reader["AttributeType"].ToString());
                 }
              
 

@@ -39,7 +39,7 @@ namespace Ctw_maintenance
                     // "workflowclass", or the indexer throws.
                     para.m_name = para_node.Attribute("name").Value + "@" + paraDictionary["workflowclass"] + "::";
                     para.m_kind = para_node.Attribute("kind").Value;
-                    if (TryGetElementValue(para_node, "typeref"))
+                    if (HasElement(para_node, "typeref"))
                     {
                         para.m_typeref = para_node.Element("typeref").Attribute("name").Value;
                         // An unknown base type name, including the empty name exported for an
@@ -74,12 +74,12 @@ namespace Ctw_maintenance
         }
 
         /// <summary>
-        /// Check if the node has value in it
+        /// Check if the node has a child element of that name
         /// </summary>
         /// <param name="parentEl"></param>
         /// <param name="elementName"></param>
-        /// <returns>True if value set or False when there is no value</returns>
-        private static bool TryGetElementValue(XElement parentEl, string elementName)
+        /// <returns>True if the element is there or False when there is none</returns>
+        private static bool HasElement(XElement parentEl, string elementName)
         {
             return parentEl.Element(elementName) != null;
         }
@@ -176,15 +176,15 @@ namespace Ctw_maintenance
                     break;
             }
 
-            return basetypeVal.ToString();
+            return basetypeVal;
         }
 
         /// <summary>
-        /// Convert attrTypes to string
+        /// Convert attribute type name to its number
         /// </summary>
         /// <param name="val"></param>
         /// <returns></returns>
-        public static string ConvertattrTypes2Str(string val)
+        public static string ConvertAttrTypeToNum(string val)
         {
             int attrTypevalue;
             switch (val)
@@ -249,11 +249,11 @@ namespace Ctw_maintenance
         }
 
         /// <summary>
-        /// Convert string to attrTypes
+        /// Convert attribute type number to its name
         /// </summary>
         /// <param name="val"></param>
         /// <returns></returns>
-        public static string ConvertStrToattrTypes(string val)
+        public static string ConvertNumToAttrType(string val)
         {
             string attrTypevalue;
             switch (val)

@@ -17,8 +17,8 @@ namespace Ctw_maintenance.Tests
             Assert.Equal("", JobTicketParameterHelper.ConvertNumToScalarType("9"));
 
             for (int i = 0; i <= 16; i++)
-                Assert.Equal(i.ToString(), JobTicketParameterHelper.ConvertattrTypes2Str(JobTicketParameterHelper.ConvertStrToattrTypes(i.ToString())));
-            Assert.Null(JobTicketParameterHelper.ConvertStrToattrTypes("17"));
+                Assert.Equal(i.ToString(), JobTicketParameterHelper.ConvertAttrTypeToNum(JobTicketParameterHelper.ConvertNumToAttrType(i.ToString())));
+            Assert.Null(JobTicketParameterHelper.ConvertNumToAttrType("17"));
         }
 
         [Fact]
