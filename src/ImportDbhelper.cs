@@ -48,17 +48,15 @@ namespace Ctw_maintenance
                     string getMaxReworkCountQuery = "SELECT max(CONVERT(REPLACE(internalname," + db_quote(internalname + "#") + ", ''),UNSIGNED INTEGER))"
                                                 + "FROM TWorkflowType where internalname like " + db_quote(EscapeSpecialCharacters(internalname) + "#%");
                     int maxReworkCount;
-                    int? newReworkCount = (!int.TryParse(ctwMaintenanceDbInterface.ExecuteScalar(getMaxReworkCountQuery), out maxReworkCount))
-                                          ? (int?)null
-                                          : maxReworkCount;
-
-                    if (newReworkCount == null) newReworkCount = 1; else newReworkCount = ++newReworkCount;
+                    int newReworkCount = int.TryParse(ctwMaintenanceDbInterface.ExecuteScalar(getMaxReworkCountQuery), out maxReworkCount)
+                                          ? maxReworkCount + 1
+                                          : 1;
 
                     if (paraDictionary["Verb"] == "restore")
                     {
                         UpdateTworkFlowType(ctwMaintenanceDbInterface, rollbackQueryDict,name,internalname,existsid, newReworkCount);
-                        UpdateWorkFlowNode(ctwMaintenanceDbInterface, rollbackQueryDict, existsid, (int)newReworkCount);
-                        UpdateTJobTask(ctwMaintenanceDbInterface, rollbackQueryDict, name, internalname, existsid, newReworkCount);
+                        UpdateWorkFlowNode(ctwMaintenanceDbInterface, rollbackQueryDict, existsid, newReworkCount);
+                        UpdateUserGroup(ctwMaintenanceDbInterface, rollbackQueryDict, name, internalname, existsid, newReworkCount);
                     }
                     else
                     {
@@ -83,13 +81,13 @@ namespace Ctw_maintenance
 
             }
 
-            private static void UpdateTJobTask(
+            private static void UpdateUserGroup(
                 CtwMaintenanceDbInterface ctwMaintenanceDbInterface, 
                 Dictionary<string, string> rollbackQueryDict,
                 string workflowName,
                 string workFlowInternalName,
                 string id,
-                int? newId
+                int newId
                 )
             {
                 string getuserGroupIdQuery = "select id from tusergroup where internalname="+ db_quote(workFlowInternalName) + " and name=" 
@@ -111,7 +109,7 @@ namespace Ctw_maintenance
                 string workflowName,
                 string workFlowInternalName, 
                 string id,
-                int? newId
+                int newId
                )
             {
               
@@ -301,7 +299,7 @@ namespace Ctw_maintenance
                                                 createtime
                                                 ) 
                                     VALUES(" + (workFlowPath.m_WorkflowNodeID) + "," +
-                                                 ((!String.IsNullOrEmpty(workFlowPath.m_NextWorkflowNodeID)) ? (workFlowPath.m_NextWorkflowNodeID) + "," : (0.ToString()) + ",") +
+                                                 ((!String.IsNullOrEmpty(workFlowPath.m_NextWorkflowNodeID)) ? (workFlowPath.m_NextWorkflowNodeID) + "," : "0,") +
                                                  (db_quote(workFlowPath.m_PathUsage) + ",") +
                                                  (db_quote(workFlowPath.m_FileNameRegex) + ",") +
                                                  (db_quote(workFlowPath.m_FileOutputFolder) + ",") +
@@ -388,7 +386,7 @@ namespace Ctw_maintenance
                                                 + "usertriggermenutext, "
                                                 + ((!string.IsNullOrEmpty(workFlowNode.m_MaxTasksTotalCount)) ? "maxtaskstotalcount," : null)
                                                 + @"workflowtypeid,"
-                                                + ((!string.IsNullOrEmpty(workFlowNode.m_argumenttype)) ? "applicationid," : null)
+                                                + ((!string.IsNullOrEmpty(workFlowNode.m_application)) ? "applicationid," : null)
                                                 + ((!string.IsNullOrEmpty(workFlowNode.m_timeissuedapplication)) ? "timeissuedapplicationid," : null)
                                                 + ((!string.IsNullOrEmpty(workFlowNode.m_userissuedapplication)) ? "userissuedapplicationid," : null)
                                                 + ((!string.IsNullOrEmpty(workFlowNode.m_printerid) && !String.IsNullOrEmpty(printerId))? "printerid," : null)
@@ -416,7 +414,7 @@ namespace Ctw_maintenance
                                                  (db_quote(workFlowNode.m_UserTriggerMenuText) + ",") +
                                                  ((!string.IsNullOrEmpty(workFlowNode.m_MaxTasksTotalCount)) ? (db_quote(workFlowNode.m_MaxTasksTotalCount) + ",") : null) +
                                                  (db_quote(workFlowNode.m_WorkflowTypeID) + ",") +
-                                                 ((!string.IsNullOrEmpty(workFlowNode.m_argumenttype)) ? (workFlowNode.m_argumenttype + ",") : null) +
+                                                 ((!string.IsNullOrEmpty(workFlowNode.m_application)) ? (workFlowNode.m_application + ",") : null) +
                                                  ((!string.IsNullOrEmpty(workFlowNode.m_timeissuedapplication)) ? (workFlowNode.m_timeissuedapplication + ",") : null) +
                                                  ((!string.IsNullOrEmpty(workFlowNode.m_userissuedapplication)) ? (workFlowNode.m_userissuedapplication + ",") : null) +
                                                  ((!string.IsNullOrEmpty(workFlowNode.m_printerid) && !String.IsNullOrEmpty(printerId)) ? (printerId + ",") : null)+
@@ -511,8 +509,8 @@ namespace Ctw_maintenance
                     string newlyInsertedApplicationId = ctwMaintenanceDbInterface.ExecuteScalar("SELECT LAST_INSERT_ID()");
                     if (!String.IsNullOrEmpty(newlyInsertedApplicationId))
                     {
-                        UpdateApplictionId(parameterLists, item, newlyInsertedApplicationId);
-                        UpdateApplicationType(p_workflow_nodes, item, newlyInsertedApplicationId);
+                        UpdateApplicationId(parameterLists, item, newlyInsertedApplicationId);
+                        UpdateNodeApplicationId(p_workflow_nodes, item, newlyInsertedApplicationId);
 
                         rollbackQueryDict.Add("ActionType" + newlyInsertedApplicationId, "Delete from TApplication where id=" + newlyInsertedApplicationId);
                     }
@@ -520,7 +518,7 @@ namespace Ctw_maintenance
                 #endregion
             }
 
-            private static void UpdateApplictionId(List<CT_applparameter> parameterLists, CT_application item, string insertedid)
+            private static void UpdateApplicationId(List<CT_applparameter> parameterLists, CT_application item, string insertedid)
             {
                 foreach (CT_applparameter actionParameter in parameterLists)
                 {
@@ -531,13 +529,13 @@ namespace Ctw_maintenance
                 }
             }
 
-            private static void UpdateApplicationType(List<CT_workflownode> p_workflow_nodes, CT_application item, string insertedid)
+            private static void UpdateNodeApplicationId(List<CT_workflownode> p_workflow_nodes, CT_application item, string insertedid)
             {
                 foreach (CT_workflownode workflowNode in p_workflow_nodes)
                 {
                     if (item.m_ARGUMENTTYPE == "application" && item.m_NODEID == workflowNode.m_NODEID)
                     {
-                        workflowNode.m_argumenttype = insertedid;
+                        workflowNode.m_application = insertedid;
                     }
                     else if (item.m_ARGUMENTTYPE == "timeissuedapplication" && item.m_NODEID == workflowNode.m_NODEID)
                     {

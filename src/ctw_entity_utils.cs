@@ -36,7 +36,7 @@ namespace Ctw_maintenance
         /// </summary>
         public string m_NODEID;
         public string m_printerid;
-        public string m_argumenttype;
+        public string m_application;
         public string m_timeissuedapplication;
         public string m_userissuedapplication;
         public string m_workflownodeid;
