@@ -21,8 +21,8 @@ namespace Ctw_maintenance
                 out String p_updated_name,
                 CtwMaintenanceDbInterface ctwMaintenanceDbInterface,
                 Dictionary<string, string> rollbackQueryDict,
-                List<CT_application> listApplicationlist,
-                List<CT_applparameter> parameterLists,
+                List<CT_application> applicationList,
+                List<CT_applparameter> applicationParameters,
                 List<CT_application> timeIssuedApplicationList,
                 List<CT_application> userIssuedApplicationList,
                 List<CT_workflownode> p_workflow_nodes,
@@ -70,10 +70,10 @@ namespace Ctw_maintenance
 
                 SaveUserGroup(ctwMaintenanceDbInterface, rollbackQueryDict, name, internalname);
                 SaveWorkFlowType(p_workflow_type, ctwMaintenanceDbInterface, rollbackQueryDict, internalname, name, startnode, p_workflow_nodes);
-                SaveToApplication(ctwMaintenanceDbInterface,rollbackQueryDict,listApplicationlist,parameterLists,p_workflow_nodes);
-                SaveToApplication(ctwMaintenanceDbInterface, rollbackQueryDict, timeIssuedApplicationList, parameterLists, p_workflow_nodes);
-                SaveToApplication(ctwMaintenanceDbInterface, rollbackQueryDict, userIssuedApplicationList, parameterLists, p_workflow_nodes);
-                SaveToApplicationParameter(ctwMaintenanceDbInterface, rollbackQueryDict,parameterLists);
+                SaveToApplication(ctwMaintenanceDbInterface,rollbackQueryDict,applicationList,applicationParameters,p_workflow_nodes);
+                SaveToApplication(ctwMaintenanceDbInterface, rollbackQueryDict, timeIssuedApplicationList, applicationParameters, p_workflow_nodes);
+                SaveToApplication(ctwMaintenanceDbInterface, rollbackQueryDict, userIssuedApplicationList, applicationParameters, p_workflow_nodes);
+                SaveToApplicationParameter(ctwMaintenanceDbInterface, rollbackQueryDict,applicationParameters);
                 SaveToWorkFlownode(ctwMaintenanceDbInterface, rollbackQueryDict,p_workflow_nodes,paraDictionary,statusNodeList);
                 SaveToJobStatusCmd(ctwMaintenanceDbInterface, rollbackQueryDict, statusNodeList);
                 SaveToWorkFlowPath(ctwMaintenanceDbInterface, rollbackQueryDict,p_workflow_nodes,workFlowPathList);
@@ -437,11 +437,11 @@ namespace Ctw_maintenance
                 }
             }
 
-            private static void SaveToApplicationParameter(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, Dictionary<string, string> rollbackQueryDict, List<CT_applparameter> parameterLists)
+            private static void SaveToApplicationParameter(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, Dictionary<string, string> rollbackQueryDict, List<CT_applparameter> applicationParameters)
             {
-                for (int i = 0; i < parameterLists.Count; i++)
+                for (int i = 0; i < applicationParameters.Count; i++)
                 {
-                    CT_applparameter actionParameter = parameterLists.ElementAt(i);
+                    CT_applparameter actionParameter = applicationParameters.ElementAt(i);
                     if (String.IsNullOrEmpty(actionParameter.m_applicationid))
                     {
                         continue;
@@ -469,12 +469,12 @@ namespace Ctw_maintenance
                 }
             }
 
-            private static void SaveToApplication(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, Dictionary<string, string> rollbackQueryDict, List<CT_application> listApplicationlist, List<CT_applparameter> parameterLists, List<CT_workflownode> p_workflow_nodes)
+            private static void SaveToApplication(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, Dictionary<string, string> rollbackQueryDict, List<CT_application> applicationList, List<CT_applparameter> applicationParameters, List<CT_workflownode> p_workflow_nodes)
             {
                 #region treatAllThreeApplication
-                for (int i = 0; i < listApplicationlist.Count; i++)
+                for (int i = 0; i < applicationList.Count; i++)
                 {
-                    CT_application item = listApplicationlist.ElementAt(i);
+                    CT_application item = applicationList.ElementAt(i);
                     string insertActionTypeQuery = @"INSERT INTO TApplication (
                                                 actiontype, 
                                                 progfilename,  
@@ -509,7 +509,7 @@ namespace Ctw_maintenance
                     string newlyInsertedApplicationId = ctwMaintenanceDbInterface.ExecuteScalar("SELECT LAST_INSERT_ID()");
                     if (!String.IsNullOrEmpty(newlyInsertedApplicationId))
                     {
-                        UpdateApplicationId(parameterLists, item, newlyInsertedApplicationId);
+                        UpdateApplicationId(applicationParameters, item, newlyInsertedApplicationId);
                         UpdateNodeApplicationId(p_workflow_nodes, item, newlyInsertedApplicationId);
 
                         rollbackQueryDict.Add("ActionType" + newlyInsertedApplicationId, "Delete from TApplication where id=" + newlyInsertedApplicationId);
@@ -518,9 +518,9 @@ namespace Ctw_maintenance
                 #endregion
             }
 
-            private static void UpdateApplicationId(List<CT_applparameter> parameterLists, CT_application item, string insertedid)
+            private static void UpdateApplicationId(List<CT_applparameter> applicationParameters, CT_application item, string insertedid)
             {
-                foreach (CT_applparameter actionParameter in parameterLists)
+                foreach (CT_applparameter actionParameter in applicationParameters)
                 {
                     if (actionParameter.m_NODEID == item.m_NODEID && actionParameter.m_ARGUMENTTYPE == item.m_ARGUMENTTYPE)
                     {

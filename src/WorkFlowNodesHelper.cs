@@ -12,12 +12,12 @@ namespace Ctw_maintenance
         /// cleared, so repeated calls accumulate, and a null root leaves every list untouched.
         /// </summary>
         public static void ImportWorkFlowNodes(XDocument document, List<CT_workflownode> p_workflow_nodes,
-            List<CT_application> listArgumentDictionary,
-            List<CT_application> listtimeissuedapplicationDictionary,
-            List<CT_application> listuserissuedapplicationDictionary,
-            List<CT_printer> listprinterdict,
+            List<CT_application> applications,
+            List<CT_application> timeIssuedApplications,
+            List<CT_application> userIssuedApplications,
+            List<CT_printer> printers,
             List<CT_jobstatuscmd> listStatusNode,
-            List<CT_applparameter> parameterLists,
+            List<CT_applparameter> applicationParameters,
             Dictionary<string, string> paraDictionary)
         {
             if (document.Root == null)
@@ -99,24 +99,24 @@ namespace Ctw_maintenance
                 if (applicationNodes != null)
                 {
                     // The argType tag tells the three application kinds apart in the shared
-                    // parameterLists.
-                    GetApplicationWithArguments(applicationNodes, argumentApplication, nodeid, parameterLists, "application");
-                    listArgumentDictionary.Add(argumentApplication);
+                    // applicationParameters.
+                    GetApplicationWithArguments(applicationNodes, argumentApplication, nodeid, applicationParameters, "application");
+                    applications.Add(argumentApplication);
                 }
                 XElement timeIssuedApplicationNodes = workflownodes.ElementAt(i).Elements("timeissuedapplication").FirstOrDefault();
                 if (timeIssuedApplicationNodes != null)
                 {
-                    GetApplicationWithArguments(timeIssuedApplicationNodes, timeIssuedApplication, nodeid, parameterLists, "timeissuedapplication");
-                    listtimeissuedapplicationDictionary.Add(timeIssuedApplication);
+                    GetApplicationWithArguments(timeIssuedApplicationNodes, timeIssuedApplication, nodeid, applicationParameters, "timeissuedapplication");
+                    timeIssuedApplications.Add(timeIssuedApplication);
                 }
                 XElement userIssuedApplicationNodes = workflownodes.ElementAt(i).Elements("userissuedapplication").FirstOrDefault();
                 if (userIssuedApplicationNodes != null)
                 {
-                    GetApplicationWithArguments(userIssuedApplicationNodes, userIssuedApplication, nodeid, parameterLists, "userissuedapplication");
-                    listuserissuedapplicationDictionary.Add(userIssuedApplication);
+                    GetApplicationWithArguments(userIssuedApplicationNodes, userIssuedApplication, nodeid, applicationParameters, "userissuedapplication");
+                    userIssuedApplications.Add(userIssuedApplication);
                 }
                 //TPrinter
-                GetPrinterNode(workflownodes, i, listprinterdict, nodeid, p_workflow_nodes, paraDictionary);
+                GetPrinterNode(workflownodes, i, printers, nodeid, p_workflow_nodes, paraDictionary);
                 //TJobStatusCmd
                 GetJobStatusNode(workflownodes, i, p_workflow_node, listStatusNode);
             }
@@ -177,10 +177,10 @@ namespace Ctw_maintenance
         /// Builds the printer record for node i and sets that node's printer id to a weighted
         /// lookup over TPrinter.
         /// </summary>
-        private static void GetPrinterNode(IEnumerable<XElement> workflownodes, int i, List<CT_printer> listprinterdict, string nodeid, List<CT_workflownode> p_workflow_nodes, Dictionary<string, string> paraDictionary)
+        private static void GetPrinterNode(IEnumerable<XElement> workflownodes, int i, List<CT_printer> printers, string nodeid, List<CT_workflownode> p_workflow_nodes, Dictionary<string, string> paraDictionary)
         {
             XElement printer = workflownodes.ElementAt(i).Elements("printer").FirstOrDefault();
-            // An empty or absent printer element adds nothing to listprinterdict and leaves the
+            // An empty or absent printer element adds nothing to printers and leaves the
             // node's printer id untouched.
             if (printer == null || !printer.HasElements)
             {
@@ -246,52 +246,52 @@ namespace Ctw_maintenance
                     node.m_printerid = sql;
                 }
             }
-            listprinterdict.Add(ctw_printer);
+            printers.Add(ctw_printer);
         }
 
         /// <summary>
-        /// Fills p_appl_parameter from the application element and appends one parameter record per
+        /// Fills p_application from the application element and appends one parameter record per
         /// argument.
         /// </summary>
-        private static void GetApplicationWithArguments(XElement applicationNodes, CT_application p_appl_parameter, string nodeid, List<CT_applparameter> parameterLists, string argType)
+        private static void GetApplicationWithArguments(XElement applicationNodes, CT_application p_application, string nodeid, List<CT_applparameter> applicationParameters, string argType)
         {
-            p_appl_parameter.m_NODEID = nodeid;
-            p_appl_parameter.m_ARGUMENTTYPE = argType;
+            p_application.m_NODEID = nodeid;
+            p_application.m_ARGUMENTTYPE = argType;
             foreach (XElement applicationnode in applicationNodes.Elements())
             {
                 string value = applicationnode.Value;
                 if (applicationnode.Attribute("null") != null && applicationnode.Attribute("null").Value == "true")
                     value = null;
                 if (applicationnode.Name.ToString() == "actiontype")
-                    p_appl_parameter.m_ActionType = value;
+                    p_application.m_ActionType = value;
                 if (applicationnode.Name.ToString() == "progfilename")
-                    p_appl_parameter.m_ProgFilename = value;
+                    p_application.m_ProgFilename = value;
                 if (applicationnode.Name.ToString() == "successcodes")
-                    p_appl_parameter.m_SuccessCodes = value;
+                    p_application.m_SuccessCodes = value;
                 if (applicationnode.Name.ToString() == "failurecodes")
-                    p_appl_parameter.m_FailureCodes = value;
+                    p_application.m_FailureCodes = value;
                 if (applicationnode.Name.ToString() == "warningcodes")
-                    p_appl_parameter.m_WarningCodes = value;
+                    p_application.m_WarningCodes = value;
                 if (applicationnode.Name.ToString() == "filenameexcludecharset")
-                    p_appl_parameter.m_FilenameExcludeCharSet = value;
+                    p_application.m_FilenameExcludeCharSet = value;
                 if (applicationnode.Name.ToString() == "options")
-                    p_appl_parameter.m_Options = value;
+                    p_application.m_Options = value;
                 if (applicationnode.Name.ToString() == "priority")
-                    p_appl_parameter.m_Priority = value;
+                    p_application.m_Priority = value;
                 if (applicationnode.Name.ToString() == "loadbalancetype")
-                    p_appl_parameter.m_LoadBalanceType = value;
+                    p_application.m_LoadBalanceType = value;
                 if (applicationnode.Name.ToString() == "loadbalancelimit")
-                    p_appl_parameter.m_LoadBalanceLimit = value;
+                    p_application.m_LoadBalanceLimit = value;
                 if (applicationnode.Name.ToString() == "loadlimitoption")
-                    p_appl_parameter.m_LoadLimitOption = value;
+                    p_application.m_LoadLimitOption = value;
                 if (applicationnode.Name.ToString() == "description")
-                    p_appl_parameter.m_Description = value;
+                    p_application.m_Description = value;
                 if (applicationnode.Name.ToString() == "maxtaskstotalcount")
-                    p_appl_parameter.m_MaxTasksTotalCount = value;
+                    p_application.m_MaxTasksTotalCount = value;
                 // An argumenttype child overrides argType on the application, but the parameters
                 // below still get argType, so the two can differ.
                 if (applicationnode.Name.ToString() == "argumenttype")
-                    p_appl_parameter.m_ARGUMENTTYPE = value;
+                    p_application.m_ARGUMENTTYPE = value;
             }
             var arguments = applicationNodes.Elements("arguments").FirstOrDefault();
             if (arguments != null)
@@ -319,7 +319,7 @@ namespace Ctw_maintenance
                         if (parameter.Name.ToString() == "importedvalue")
                             applparameter.m_ImportedValue = value;
                     }
-                    parameterLists.Add(applparameter);
+                    applicationParameters.Add(applparameter);
                 }
             }
         }
