@@ -55,22 +55,22 @@ namespace Ctw_maintenance
                                            + @"WHERE wt.ID = " + resultEnumerator[0] + " "
                                            + @"  AND wt.ID = wn.WorkflowTypeID "
                                            + @"  AND wn.PrinterID IS NOT NULL";
-                var resultPrinteEnumerator = ctwMaintenanceDbInterface.ExecuteQuery(queryStringPrinter);
-                if (resultPrinteEnumerator == null)
+                var resultPrinterEnumerator = ctwMaintenanceDbInterface.ExecuteQuery(queryStringPrinter);
+                if (resultPrinterEnumerator == null)
                 {
                     errorMsg.Append("Error: Upgrade failed to determine printer queue properties");
                     break;
                 }
                 int printerCount = 0;
-                while (resultPrinteEnumerator.Read())   // printers within the queue loop
+                while (resultPrinterEnumerator.Read())   // printers within the queue loop
                 {
                     // Counting all rows lets a queue mapped to two printers be rejected instead of
                     // silently taking the last one.
                     ++printerCount;                     // will catch integrity error if more than one
                     printerQueueId = resultEnumerator[0].ToString();
-                    printerId = resultPrinteEnumerator[0].ToString();
+                    printerId = resultPrinterEnumerator[0].ToString();
                 }
-                resultPrinteEnumerator.Close();
+                resultPrinterEnumerator.Close();
                 if (printerCount > 1)   // more than one printer found
                 {
                     errorMsg.Append("Printer not unique for queue id=" + resultEnumerator[0]);
@@ -152,10 +152,10 @@ namespace Ctw_maintenance
 					                                  3,		// user id
 					                                  true)) // reuse existing nodes
                         {
-                            string newqGroupId = EstablishQueueUserGroup(ctwMaintenanceDbInterface, workflowName, internalName, Int32.Parse(printerQueueId), mcFields, mcData );
+                            string queueGroupId = EstablishQueueUserGroup(ctwMaintenanceDbInterface, workflowName, internalName, Int32.Parse(printerQueueId), mcFields, mcData );
                             // The job ticket parameters are copied only when a group id was found
                             // or created; an empty id skips that step without adding an error.
-                            if (newqGroupId != "")
+                            if (queueGroupId != "")
                             {
                                 BuildJobticketParameterDefinitionsImpl(ctwMaintenanceDbInterface, printerQueueId, templateWorkflowClass);
                             }
@@ -374,7 +374,7 @@ namespace Ctw_maintenance
         /// <summary>
         /// copy jobticket fields from reference into targeted printer, also rename them accordingly (@ClassName) 
         /// </summary>
-        public static void BuildJobticketParameterDefinitionsImpl(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, string printerId, string referenceWorkflowClassName)
+        public static void BuildJobticketParameterDefinitionsImpl(CtwMaintenanceDbInterface ctwMaintenanceDbInterface, string printerQueueId, string referenceWorkflowClassName)
         {
             // For class "Offset" this gives "@Offset::", the suffix that marks a parameter as
             // belonging to the reference class.
@@ -383,7 +383,7 @@ namespace Ctw_maintenance
             string queryString = "INSERT IGNORE TParameterName (ID, Kind, Name, TParameterType_ID, Options, DefaultValue, Description, AccessModeRead, AccessModeWrite, OrderOfPresentation, AllowModCondition, HelpText) " +
                       "SELECT NULL, pn.Kind, CONCAT(SUBSTRING_INDEX(pn.Name,\"@\",1), \"@\", wt.WorkflowClass, \"::\") , pn.TParameterType_ID, pn.Options, pn.DefaultValue, pn.Description, pn.AccessModeRead, pn.AccessModeWrite, pn.OrderOfPresentation, pn.AllowModCondition, pn.HelpText " +
                       "FROM TWorkflowType wt, TParameterName pn " +
-                      "WHERE wt.ID =" + printerId + " AND NOT INSTR(pn.Name, CONCAT(\"@\", wt.WorkflowClass, \"::\")) AND INSTR(pn.Name, " + ImportDbhelper.db_quote(replacedChars) + ")";
+                      "WHERE wt.ID =" + printerQueueId + " AND NOT INSTR(pn.Name, CONCAT(\"@\", wt.WorkflowClass, \"::\")) AND INSTR(pn.Name, " + ImportDbhelper.db_quote(replacedChars) + ")";
 
             ctwMaintenanceDbInterface.ExecuteNonQuery(queryString);
 
