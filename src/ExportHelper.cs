@@ -42,7 +42,7 @@ namespace Ctw_maintenance
 
         private XmlDocument GetWorkflowDom(string p_workflow_type_id, bool p_backup_semantics, string p_watched_folder, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, StringBuilder errorMsg, ImportDbhelper importDbhelper)
         {
-            var workflowExporterDict = new Dictionary<string, string>();
+            var parameterTypeIds = new Dictionary<string, string>();
             var document = new XmlDocument();
             XmlDeclaration xmldecl = document.CreateXmlDeclaration("1.0", "UTF-8", null);
             var workflowElement = ExportHelper.OrisDataXmlNode(document, "ORISDATA", "version", "1.0", null, false);
@@ -56,9 +56,9 @@ namespace Ctw_maintenance
             }
             meta.AppendChild(ExportHelper.OrisDataXmlNode(document, "watchedfolder", null, null, p_watched_folder));
             // The workflow type must be appended before the parameter types. Appending it fills
-            // workflowExporterDict with the type IDs that the parameter types export then reads.
-            DomAppendWorkflowType(workflowElement, p_workflow_type_id, ctwMaintenanceDbInterface, document, p_backup_semantics, workflowExporterDict, importDbhelper, errorMsg);
-            if (p_backup_semantics) DomAppendJobticketParamTypes(workflowElement, workflowExporterDict, ctwMaintenanceDbInterface, errorMsg, document);
+            // parameterTypeIds with the type IDs that the parameter types export then reads.
+            DomAppendWorkflowType(workflowElement, p_workflow_type_id, ctwMaintenanceDbInterface, document, p_backup_semantics, parameterTypeIds, importDbhelper, errorMsg);
+            if (p_backup_semantics) DomAppendJobticketParamTypes(workflowElement, parameterTypeIds, ctwMaintenanceDbInterface, errorMsg, document);
             // The declaration is added before the root element so it comes first in the saved
             // file.
             document.AppendChild(xmldecl);
@@ -70,19 +70,19 @@ namespace Ctw_maintenance
         /// Generate content of workflow DOM's "jobticketparamtypes" element.
         /// </summary>
         /// <param name="parentElem">XML document element under which new element is inserted</param>
-        /// <param name="workflowExporterDict">Only export parameters which are referenced by this workflow export</param>
+        /// <param name="parameterTypeIds">Only export parameters which are referenced by this workflow export</param>
         /// <param name="ctwMaintenanceDbInterface">DB connector</param>
         /// <param name="errorMsg">Error message from function</param>
         /// <param name="doc">XML document with exported data</param>
-        private static void DomAppendJobticketParamTypes(XmlElement parentElem, Dictionary<string, string> workflowExporterDict, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, StringBuilder errorMsg, XmlDocument doc)
+        private static void DomAppendJobticketParamTypes(XmlElement parentElem, Dictionary<string, string> parameterTypeIds, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, StringBuilder errorMsg, XmlDocument doc)
         {
             // Returns with no output when no exported parameter referenced a type.
-            if (workflowExporterDict.Count <= 0) return;
+            if (parameterTypeIds.Count <= 0) return;
             // Keys are parameter type IDs collected while exporting parameters. Empty keys are
             // dropped, and a key that is no integer becomes the SQL literal NULL, which matches no
             // row in the IN list. With only empty keys the IN list would be empty, so nothing is
             // queried.
-            var idList = String.Join(",", workflowExporterDict.Keys.ToList().Where(x => !string.IsNullOrEmpty(x)).Select(x => SqlId(x)));
+            var idList = String.Join(",", parameterTypeIds.Keys.ToList().Where(x => !string.IsNullOrEmpty(x)).Select(x => SqlId(x)));
             if (idList.Length <= 0) return;
 
             // Parameter types are stored as several rows per ID. Sorting AttributeType 1 (the name
@@ -114,7 +114,7 @@ namespace Ctw_maintenance
                     var child = doc.CreateElement("parametertype");
                     child.SetAttribute("name", reader["Description"].ToString());
                     child.SetAttribute("basetype", attName);
-                    ID_now = (ID);
+                    ID_now = ID;
                     ptElem = parentElem.AppendChild(child);
                     continue;
                 }
@@ -183,11 +183,11 @@ namespace Ctw_maintenance
         /// <param name="ctwMaintenanceDbInterface">DB connector</param>
         /// <param name="doc">XML document with exported data</param>
         /// <param name="p_backup_semantics">Include node status commands and job ticket parameters?</param>
-        /// <param name="workflowExporterDict"></param>
+        /// <param name="parameterTypeIds"></param>
         /// <param name="importDbhelper"></param>
         /// <param name="errorMsg">Error message from function</param>
         private void DomAppendWorkflowType(XmlElement parentElem, string id, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, XmlDocument doc, bool p_backup_semantics,
-            Dictionary<string, string> workflowExporterDict,ImportDbhelper importDbhelper, StringBuilder errorMsg)
+            Dictionary<string, string> parameterTypeIds,ImportDbhelper importDbhelper, StringBuilder errorMsg)
         {
             string p_query = "SELECT InternalName, Name, Description, WorkflowClass, TaskRequireHost, Options, "
                 + "JobtrackingDSN, WorkflowStartNodeID, Delete_Success_AfterSeconds, Delete_Error_AfterSeconds, "
@@ -224,7 +224,7 @@ namespace Ctw_maintenance
                 // Nodes must be exported before paths, because exporting nodes fills
                 // importDbhelper.MappedNodeid, and the path export looks up node IDs there. The
                 // workflowclass value also serves as the workflow scope name for parameters.
-                DomAppendWorkflowNodes(workflowXmlNodes, id, reader["workflowclass"].ToString(), ctwMaintenanceDbInterface, doc, p_backup_semantics, workflowExporterDict, importDbhelper);
+                DomAppendWorkflowNodes(workflowXmlNodes, id, reader["workflowclass"].ToString(), ctwMaintenanceDbInterface, doc, p_backup_semantics, parameterTypeIds, importDbhelper);
                 var workflowpathsNode = WorkflowTypeElement.AppendChild(OrisDataXmlNode(doc, "workflowpaths"));
                 DomAppendWorkflowPaths(workflowpathsNode, id, ctwMaintenanceDbInterface, doc, importDbhelper);
                 if (p_backup_semantics)
@@ -232,7 +232,7 @@ namespace Ctw_maintenance
                     var parametersElem = WorkflowTypeElement.AppendChild(ExportHelper.OrisDataXmlNode(doc, "workflowparameters"));
                     // With a workflow scope and no hotfolder name, only parameters named
                     // "name@<workflowclass>::" are exported here.
-                    DomAppendJobticketParameter(parametersElem, reader["workflowclass"].ToString(), null, ctwMaintenanceDbInterface, doc, workflowExporterDict);
+                    DomAppendJobticketParameter(parametersElem, reader["workflowclass"].ToString(), null, ctwMaintenanceDbInterface, doc, parameterTypeIds);
                 }
             }
         }
@@ -309,10 +309,10 @@ namespace Ctw_maintenance
         /// <param name="ctwMaintenanceDbInterface">DB connector</param>
         /// <param name="doc">XML document with exported data</param>
         /// <param name="p_backup_semantics">Include node status commands and job ticket parameters?</param>
-        /// <param name="workflowExporterDict">keys=parameterType#ID, values not used yet</param>
+        /// <param name="parameterTypeIds">keys=parameterType#ID, values not used yet</param>
         /// <param name="importDbhelper">Receives the mapping of database node IDs to exported node IDs</param>
         private void DomAppendWorkflowNodes(XmlNode parentElem, string id, string wfScopeName, CtwMaintenanceDbInterface ctwMaintenanceDbInterface, XmlDocument doc, bool p_backup_semantics,
-            Dictionary<string, string> workflowExporterDict, ImportDbhelper importDbhelper)
+            Dictionary<string, string> parameterTypeIds, ImportDbhelper importDbhelper)
         {
             string p_query = "SELECT ID, InternalName, Name, PrinterID, Description, Options, ReqFileDownloadPriv, HotfolderSpec, "
                 + "InputFolder, TempFolder, FileStabilitySeconds, FilenameIgnoreRegex, FilenameIncludeRegex, FilenameExcludeRegex, "
@@ -367,8 +367,8 @@ namespace Ctw_maintenance
                     // The first call exports parameters local to this node, named
                     // "name@<InternalName>". The second exports the hotfolder-scoped ones, named
                     // "name@<workflowclass>::<InternalName>".
-                    DomAppendJobticketParameter(parametersElem, null, reader["InternalName"].ToString(), ctwMaintenanceDbInterface, doc, workflowExporterDict);
-                    DomAppendJobticketParameter(parametersElem, wfScopeName, reader["InternalName"].ToString(), ctwMaintenanceDbInterface, doc, workflowExporterDict);
+                    DomAppendJobticketParameter(parametersElem, null, reader["InternalName"].ToString(), ctwMaintenanceDbInterface, doc, parameterTypeIds);
+                    DomAppendJobticketParameter(parametersElem, wfScopeName, reader["InternalName"].ToString(), ctwMaintenanceDbInterface, doc, parameterTypeIds);
                 }
             }
         }
@@ -381,9 +381,9 @@ namespace Ctw_maintenance
         /// <param name="hfScopeName">hotfolder name for scoping</param>
         /// <param name="ctwMaintenanceDbInterface">DB connector</param>
         /// <param name="doc">XML document with exported data</param>
-        /// <param name="workflowExporterDict">keys=parameterType#ID, values not used yet</param>
+        /// <param name="parameterTypeIds">keys=parameterType#ID, values not used yet</param>
         private void DomAppendJobticketParameter(XmlNode parentElem, string wfScopeName, string hfScopeName,
-            CtwMaintenanceDbInterface ctwMaintenanceDbInterface, XmlDocument doc, Dictionary<string, string> workflowExporterDict)
+            CtwMaintenanceDbInterface ctwMaintenanceDbInterface, XmlDocument doc, Dictionary<string, string> parameterTypeIds)
         {
             string scope = "global";
             string scopeName = "";
@@ -401,15 +401,15 @@ namespace Ctw_maintenance
             // The regex matches "@<scope>" at the end of the name or followed by another "@". With
             // no scope it also matches names that contain no "@", which are the global parameters.
             // For example, with wf "W" and node "N" the pattern is "@W::N(@|$)".
-            string digit = "@" + scopeName + "(@|$)";
-            if (string.IsNullOrEmpty(scopeName)) digit = "(^[^@]+$|" + digit + ")";
+            string namePattern = "@" + scopeName + "(@|$)";
+            if (string.IsNullOrEmpty(scopeName)) namePattern = "(^[^@]+$|" + namePattern + ")";
             // The part before the first "@" is exported as the plain parameter name. The LEFT JOIN
             // with AttributeType = 1 picks only the name row of the type, so parameters without a
             // type still appear.
             string p_query = "SELECT SUBSTRING_INDEX(pn.Name,\"@\",1) as Name,pn.Kind,pt.ID as TypeID,pt.Description as TypeName,pt.Value as BaseType,pn.Options,"
                 +"pn.DefaultValue,pn.Description,pn.AccessModeRead,pn.AccessModeWrite,pn.OrderOfPresentation,"
                 +"pn.AllowModCondition,pn.HelpText FROM TParameterName pn LEFT JOIN TParameterType pt ON pt.AttributeType = 1"
-                +"   AND pt.ID = pn.TParameterType_ID WHERE Name REGEXP \"" + SqlString(digit) + "\" ORDER BY Name";
+                +"   AND pt.ID = pn.TParameterType_ID WHERE Name REGEXP \"" + SqlString(namePattern) + "\" ORDER BY Name";
             var reader = ctwMaintenanceDbInterface.ExecuteQuery(p_query);
 
             while (reader.Read())
@@ -455,8 +455,8 @@ namespace Ctw_maintenance
                             // Each referenced type ID is recorded once, so the type definitions
                             // can be exported later. An empty TypeID is also recorded, and the
                             // type export filters it out.
-                            if (workflowExporterDict.ContainsKey(field)) continue;
-                            workflowExporterDict.Add(field, true.ToString());
+                            if (parameterTypeIds.ContainsKey(field)) continue;
+                            parameterTypeIds.Add(field, true.ToString());
                             continue;
                         case ("DefaultValue"):
                         case ("Description"):
