@@ -510,8 +510,8 @@ namespace Ctw_maintenance
 			string pjt_scale = "";
 			string pjt_orient = "";
 			string pjt_preview_orient = "1";
-			Oris.Vms_cli aj = new Oris.Vms_cli();
-			Oris.Xml_node scaling_node = aj.set_qualifier("ADJUST");
+			Oris.Vms_cli adjust_cli = new Oris.Vms_cli();
+			Oris.Xml_node scaling_node = adjust_cli.set_qualifier("ADJUST");
 			Oris.Vms_cli.add_to_qualifier(scaling_node, "MODE", "USER");
 			if (is_rotation_orientation)
 			{
@@ -551,7 +551,7 @@ namespace Ctw_maintenance
 				Oris.Vms_cli.add_to_qualifier(scaling_node, "USER", "MODE", "SHRINK");
 			else if (pjt_scale_mode == "crop_to_paper")
 				Oris.Vms_cli.add_to_qualifier(scaling_node, "USER", "MODE", "CROP");
-			aj.build_cli_line();
+			adjust_cli.build_cli_line();
 
 			// modify proof quali according to JT
 			if (cli_job_ticket.present("SCALE") == MSG_FLAG_ISDEFAULT ||
@@ -739,7 +739,7 @@ namespace Ctw_maintenance
 			if (!String.IsNullOrEmpty(pjt_sepselect))
 			{
 				Oris.Xml_node sepselect_node = cli_job_ticket.set_qualifier("SEPSELECT");
-				bool has_just_off = false;
+				bool has_separations = false;
 				// A selection that contains "OFF" anywhere, in any case, switches the separation
 				// selection off. Otherwise "ON" is written once before the first listed
 				// separation. A list that is empty after spaces are removed also ends up as OFF.
@@ -751,13 +751,13 @@ namespace Ctw_maintenance
 						string sep = sep0.Replace(" ", "");
 						if (!String.IsNullOrEmpty(sep))
 						{
-							if (!has_just_off) Oris.Vms_cli.add_to_qualifier(sepselect_node, "ON");
+							if (!has_separations) Oris.Vms_cli.add_to_qualifier(sepselect_node, "ON");
 							Oris.Vms_cli.add_to_qualifier(sepselect_node, sep.ToUpperInvariant());
-							has_just_off = true;
+							has_separations = true;
 						}
 					}
 				}
-				if (!has_just_off)
+				if (!has_separations)
 				{
 					Oris.Vms_cli.add_to_qualifier(sepselect_node, "OFF");
 				}
@@ -780,14 +780,14 @@ namespace Ctw_maintenance
 			var spotcolor_flag = job_info.get_jobticket_param("CT60_CERTIFY_SPOTCOLORS", out error_msg);
 			if (!String.IsNullOrEmpty(print_object_spec))
 			{
-				List<Oris.Certification.NDLG_CPPrintObject> qd_pfobjs = null;
+				List<Oris.Certification.NDLG_CPPrintObject> print_objects = null;
 				if (print_object_spec.StartsWith("id,"))
 				{
 					string print_object_id = print_object_spec.Substring(3);
 					int print_object_num;
 					if (int.TryParse(print_object_id, out print_object_num))
 					{
-						qd_pfobjs = CTuner.net.DB.g_db_context.PrintObjects.find_list("WHERE ID = " + print_object_num + " AND HISTORY = 0", out error_msg);
+						print_objects = CTuner.net.DB.g_db_context.PrintObjects.find_list("WHERE ID = " + print_object_num + " AND HISTORY = 0", out error_msg);
 					}
 				}
 				else if (print_object_spec.StartsWith("exact,"))
@@ -803,7 +803,7 @@ namespace Ctw_maintenance
 					po_name_proofsupplier0 = po_name_proofsupplier0.Replace("\\'", "'");
 					po_name_proofsupplier1 = po_name_proofsupplier1.Replace("\\'", "'");
 
-					qd_pfobjs = CTuner.net.DB.g_db_context.PrintObjects.find_list("WHERE Name = "
+					print_objects = CTuner.net.DB.g_db_context.PrintObjects.find_list("WHERE Name = "
 						+ CTuner.net.DB.db_quote(po_name_proofsupplier0) + " AND ProofSupplierName = "
 						+ CTuner.net.DB.db_quote(po_name_proofsupplier1) + " AND HISTORY = 0", out error_msg);
 				}
@@ -815,28 +815,28 @@ namespace Ctw_maintenance
 
 				// Exactly one matching print object is required. None found, several found, or a
 				// failed lookup all end with -1.
-				if (qd_pfobjs == null || qd_pfobjs.Count != 1)
+				if (print_objects == null || print_objects.Count != 1)
 				{
-					if (qd_pfobjs == null)
+					if (print_objects == null)
 					{
 						error_msg = Oris.Messages.get_message(135299339);
 					}
 					else
 					{
-						error_msg = String.Format(Oris.Messages.get_message(135299331), qd_pfobjs.Count);
+						error_msg = String.Format(Oris.Messages.get_message(135299331), print_objects.Count);
 					}
 					return -1;
 				};
-				var pfobj = qd_pfobjs[0];
+				var print_object = print_objects[0];
 
 				// Print Object or Proof Document Name
-				Console.WriteLine("-ORIS-I, " + String.Format(Oris.Messages.get_message(135299347), pfobj.m_Name));
+				Console.WriteLine("-ORIS-I, " + String.Format(Oris.Messages.get_message(135299347), print_object.m_Name));
 
 				// Proof Supplier Name
-				Console.WriteLine("-ORIS-I, " + String.Format(Oris.Messages.get_message(135299355), pfobj.m_ProofSupplierName));
+				Console.WriteLine("-ORIS-I, " + String.Format(Oris.Messages.get_message(135299355), print_object.m_ProofSupplierName));
 
 				var verify_node = cli_job_ticket.get_qualifier("VERIFY");
-				Oris.Vms_cli.add_to_qualifier(verify_node, "PRINT_OBJECT_ID", pfobj.m_ID.ToString());
+				Oris.Vms_cli.add_to_qualifier(verify_node, "PRINT_OBJECT_ID", print_object.m_ID.ToString());
 				Oris.Vms_cli.add_to_qualifier(verify_node, "PROOF_SEQNUM", pjt_proof_seqnum);
 				// Certify
 				if (String.IsNullOrEmpty(certify_flag) || certify_flag == "0")
