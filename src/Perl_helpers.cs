@@ -981,7 +981,7 @@ namespace Ctw_maintenance
 			public bool execute(string[] p_args, out string p_return_msg)
 			{
 				p_return_msg = null;
-				List<string> p_filename = new List<string>();
+				List<string> filenames = new List<string>();
 				bool is_ok;
 				for (int z = 1; z < p_args.Length; z++) {
 					if (p_args[z] == "--verbose") {
@@ -999,7 +999,7 @@ namespace Ctw_maintenance
 						m_dsn = p_args[++z];
 					}
 					else {
-						p_filename.Add(p_args[z]);
+						filenames.Add(p_args[z]);
 					}
 				}
 				if (String.IsNullOrEmpty(m_dsn)) {
@@ -1017,7 +1017,7 @@ namespace Ctw_maintenance
 				CTuner.net.DB.init_db(m_dsn);
 
 				string thumbs_dir = null;
-				foreach (string file_with_path in p_filename) {
+				foreach (string file_with_path in filenames) {
 					if (m_scan_db) {
 						is_ok = scan_db_files(file_with_path, ref thumbs_dir);
 					}
@@ -1061,20 +1061,20 @@ namespace Ctw_maintenance
 				int num_scanned_files = 0;
 				string where = "WHERE Name LIKE " + DB.db_quote(filename);
 				string errmsg = null;
-				var l = DB.g_db_context.Files.find_list(where, out errmsg);
+				var files = DB.g_db_context.Files.find_list(where, out errmsg);
 				if (!String.IsNullOrEmpty(errmsg)) {
 					add_log("Failed to scan thumbnail database, errmsg=" + errmsg);
 					return false;
 				}
-				foreach (var tfile in l) {
+				foreach (var tfile in files) {
 					where = "WHERE FileID = " + tfile.m_ID + " AND ModifyTime < " + DB.db_quote_datetime(tfile.m_ModDetectTime);
-					var tfadl = DB.g_db_context.FileAttribDatas.find_list(where, out errmsg);
-					//tfadl holds the metadata
-					if (tfadl != null) {
-						if (tfadl.Count == 0) {
+					var file_attribs = DB.g_db_context.FileAttribDatas.find_list(where, out errmsg);
+					//file_attribs holds the metadata
+					if (file_attribs != null) {
+						if (file_attribs.Count == 0) {
 							where = "WHERE FileID = " + tfile.m_ID + " AND PreviewTime < " + DB.db_quote_datetime(tfile.m_ModDetectTime);
-							var tfpl = DB.g_db_context.FilePreviews.find_list(where, out errmsg);
-							if (tfpl == null || tfpl.Count == 0) {
+							var file_previews = DB.g_db_context.FilePreviews.find_list(where, out errmsg);
+							if (file_previews == null || file_previews.Count == 0) {
 								continue;
 							}
 						}
@@ -1122,7 +1122,7 @@ namespace Ctw_maintenance
 				if (ji == null) {
 					skip = "file does not belong to a job";
 				}
-				else if (ji != null) {
+				else {
 					if (!ji.automatic_preview_enabled) {
 						skip = "job/workflow disables thumbnail creation";
 					}
@@ -1417,26 +1417,26 @@ namespace Ctw_maintenance
 				// For example, a name of "X" with extension ".tif" checks "X.tif", "X001.tif" and
 				// "X002.tif". An empty extension switches every check to directories.
 				var p_out_file = p_out_file_name + p_out_file_extension;
-				string tempfile = p_out_file_name + "001" + p_out_file_extension;
-				string hashedfile = p_out_file_name + "002" + p_out_file_extension;
+				string page1_file = p_out_file_name + "001" + p_out_file_extension;
+				string page2_file = p_out_file_name + "002" + p_out_file_extension;
 
 				if (!String.IsNullOrEmpty(p_out_file_extension))
 				{
 					// A bare output file older than the "001" file is treated as stale and
 					// removed, so the newer "001" file wins the rename below.
-					if (File.Exists(tempfile) && File.Exists(p_out_file) && File.GetLastWriteTimeUtc(p_out_file) < File.GetLastWriteTimeUtc(tempfile))
+					if (File.Exists(page1_file) && File.Exists(p_out_file) && File.GetLastWriteTimeUtc(p_out_file) < File.GetLastWriteTimeUtc(page1_file))
 					{
 						File.Delete(p_out_file);
 					}
 					// delete in cache view files set
-					File.Delete(hashedfile);
+					File.Delete(page2_file);
 					// With no intended name, the "001" file is renamed to the plain name only when
 					// the plain name does not exist yet. An existing plain file is left as it is.
 					if (p_intended_file_name == null)
 					{
-						if (!File.Exists(p_out_file) && File.Exists(tempfile))
+						if (!File.Exists(p_out_file) && File.Exists(page1_file))
 						{
-							File.Move(tempfile, p_out_file);
+							File.Move(page1_file, p_out_file);
 							return 1;
 						}
 					}
@@ -1452,29 +1452,29 @@ namespace Ctw_maintenance
 							File.Move(p_out_file, target_file);
 							return 1;
 						}
-						else if (File.Exists(tempfile))
+						else if (File.Exists(page1_file))
 						{
-							File.Move(tempfile, target_file);
+							File.Move(page1_file, target_file);
 							return 1;
 						}
 					}
 				}
 				else
 				{
-					if (Directory.Exists(tempfile) && Directory.Exists(p_out_file) && Directory.GetLastWriteTimeUtc(p_out_file) < Directory.GetLastWriteTimeUtc(tempfile))
+					if (Directory.Exists(page1_file) && Directory.Exists(p_out_file) && Directory.GetLastWriteTimeUtc(p_out_file) < Directory.GetLastWriteTimeUtc(page1_file))
 					{
 						Directory.Delete(p_out_file, true);
 					}
 					// cache view files set
-					if (Directory.Exists(hashedfile))
+					if (Directory.Exists(page2_file))
 					{
-						Directory.Delete(hashedfile, true);
+						Directory.Delete(page2_file, true);
 					}
 					if (p_intended_file_name == null)
 					{
-						if (!Directory.Exists(p_out_file) && Directory.Exists(tempfile))
+						if (!Directory.Exists(p_out_file) && Directory.Exists(page1_file))
 						{
-							Directory.Move(tempfile, p_out_file);
+							Directory.Move(page1_file, p_out_file);
 							return 1;
 						}
 					}
@@ -1491,9 +1491,9 @@ namespace Ctw_maintenance
 							Directory.Move(p_out_file, p_intended_file_name);
 							return 1;
 						}
-						else if (Directory.Exists(tempfile))
+						else if (Directory.Exists(page1_file))
 						{
-							Directory.Move(tempfile, p_intended_file_name);
+							Directory.Move(page1_file, p_intended_file_name);
 							return 1;
 						}
 					}
@@ -1645,10 +1645,10 @@ namespace Ctw_maintenance
 					string allcolmod = null;
 					int sepnum = 0;
 					foreach (string col in m_colmapping) {
-						int colon_pos = col.IndexOf('=');
-						if (colon_pos >= 0) {
-							string srccol = col.Substring(0, colon_pos);
-							string dstcol = col.Substring(colon_pos + 1);
+						int equals_pos = col.IndexOf('=');
+						if (equals_pos >= 0) {
+							string srccol = col.Substring(0, equals_pos);
+							string dstcol = col.Substring(equals_pos + 1);
 							string colmod;
 							// Each mapping gets a three-digit running number starting at 001, for
 							// example "001=(SEP,OMIT,SOURCE="(Cyan)")". Entries without '=' are
@@ -1681,12 +1681,12 @@ namespace Ctw_maintenance
 				string sepsel = null;
 				if (m_sepselect.Count > 0) {
 					string allsepsel = null;
-					foreach (string colof in m_sepselect) {
+					foreach (string separation in m_sepselect) {
 						if (allsepsel != null) {
 							allsepsel += ",";
 						}
 						// For example, separations A and B become /SEPSELECT=(SEPS=("(A)","(B)")).
-						allsepsel += "\"(" + colof + ")\"";
+						allsepsel += "\"(" + separation + ")\"";
 					}
 					if (allsepsel != null) {
 						sepsel = "/SEPSELECT=(SEPS=(" + allsepsel + "))";

@@ -138,10 +138,10 @@ namespace Ctw_maintenance
         /// </summary>
         public void store_db_separation_info(string p_filename, bool p_log_inserts)
         {
-            string soap_error;
+            string error_msg;
             // find Id of file in database
-            Oris.ColorTunerWeb.Ctw_File db_file = CTuner.net.DB.g_db_context.Files.find_single("WHERE Name=" + CTuner.net.DB.db_quote(p_filename), out soap_error);
-            if (!String.IsNullOrEmpty(soap_error)) { Perl_helpers.add_log("Failed to find file '" + p_filename + "' for separation info, errmsg=" + soap_error); }
+            Oris.ColorTunerWeb.Ctw_File db_file = CTuner.net.DB.g_db_context.Files.find_single("WHERE Name=" + CTuner.net.DB.db_quote(p_filename), out error_msg);
+            if (!String.IsNullOrEmpty(error_msg)) { Perl_helpers.add_log("Failed to find file '" + p_filename + "' for separation info, errmsg=" + error_msg); }
             if (db_file != null)
             {
                 foreach (KeyValuePair<string, string> sep_entry in m_separation_info)
@@ -153,10 +153,10 @@ namespace Ctw_maintenance
                     link.m_SeparationName = sep_entry.Key;
                     link.m_SeparationVisual = sep_entry.Value;
                     if (p_log_inserts) { Perl_helpers.add_log("Storing separation info: -1;" + link.m_SeparationName + ";" + link.m_SeparationVisual + ";" + p_filename); }
-                    CTuner.net.DB.g_db_context.FileColorSeparations.insert_ignore_record(link, out soap_error);
-                    if (!String.IsNullOrEmpty(soap_error))
+                    CTuner.net.DB.g_db_context.FileColorSeparations.insert_ignore_record(link, out error_msg);
+                    if (!String.IsNullOrEmpty(error_msg))
                     {
-                        Perl_helpers.add_log("Failed to store separation info for '" + p_filename + "'" + soap_error);
+                        Perl_helpers.add_log("Failed to store separation info for '" + p_filename + "'" + error_msg);
                         // After the first failed insert the rest are skipped.
                         break;                  // probably failing on all records
                     }
