@@ -11,7 +11,7 @@ namespace Ctw_maintenance
         /// Appends one record per workflowpath element; nothing is cleared, so repeated calls
         /// accumulate.
         /// </summary>
-        public static void ImportWorkflowPaths(XDocument document, List<CT_workflowpath> workFlowLists)
+        public static void ImportWorkflowPaths(XDocument document, List<CT_workflowpath> workFlowPathList)
         {
             if (document.Root == null)
             {
@@ -55,7 +55,7 @@ namespace Ctw_maintenance
                     if (path.Name.ToString() == "description")
                         ctw_workflowpath.m_Description = value;
                 }
-                workFlowLists.Add(ctw_workflowpath);
+                workFlowPathList.Add(ctw_workflowpath);
             }
         }
     }
